@@ -118,6 +118,31 @@ namespace LORNEREX.MQTTSever
             return true;
         }
 
+        public void Init(object o)
+        {
+            Init();
+        }
+
+        public bool Start()
+        {
+            return StartAsync().Result;
+        }
+
+        public bool Stop()
+        {
+            return StopAsync().Result;
+        }
+
+        public OperatorResult SendCMD(InverterCMD CMD, OperatorData SendDataEntity)
+        {
+            return SendCMDAsync(CMD, SendDataEntity).Result;
+        }
+
+        public List<string> RequestList()
+        {
+            return Client.RequestList();
+        }
+
 
 
         public void Dispose()

@@ -555,16 +555,16 @@ namespace LORNEREX.MQTTSever
             {
                 switch (CMD)
                 {
-                    case InverterCMD.SC_ClearAllAlarm:
+                    case InverterCMD.ClearAllAlarm:
                         return GenerateClearAllAlarm(data);
-                    case InverterCMD.SC_SwitchMode:
+                    case InverterCMD.SwitchMode:
                         return GenerateSwitchMode(data);
-                    case InverterCMD.SC_ClearAlarm:
+                    case InverterCMD.ClearAlarm:
                         return GenerateClearAlarm(data);
-                    case InverterCMD.SC_ReSet:
+                    case InverterCMD.ReSet:
                         return GenerateReSet(data);
                     //逆变器相关命令
-                    case InverterCMD.DC_DBM:
+                    case InverterCMD.SC_DBM:
                         return GeneraterSC_DBM(data);
                     case InverterCMD.DC_ReadSN:
                         return GeneraterDC_ReadSN(data);
@@ -573,11 +573,11 @@ namespace LORNEREX.MQTTSever
                     case InverterCMD.DC_SlaveIDWrite:
                         return GeneraterDC_SlaveIDWrite(data);
                     //OTA升级打包
-                    case InverterCMD.DC_OTA:
+                    case InverterCMD.OTA:
                         return GeneraterOTA(data);
-                    case InverterCMD.MC_SNWrite:
+                    case InverterCMD.MC_WrtieSN:
                         return GeneraterMC_WrtieSN(data);
-                    case InverterCMD.MC_SNRead:
+                    case InverterCMD.MC_ReadSN:
                         return GeneraterMC_ReadSN(data);
                     case InverterCMD.DC_ReadMeter:
                         return GeneraterDC_ReadMeter(data);
@@ -617,7 +617,7 @@ namespace LORNEREX.MQTTSever
                         return GeneraterSC_WriteDSPParameter(data);
                     case InverterCMD.DC_SlaveIDRead:
                         return GeneraterDC_SlaveIDRead(data);
-                    case InverterCMD.SC_ReportEnable:
+                    case InverterCMD.EnableReport:
                         return GenerratorEnableReport(data);
                     default:
                         break;
@@ -650,14 +650,14 @@ namespace LORNEREX.MQTTSever
                 RequestQueue.Enqueue(new RequestEntity()
                 {
                     SendData = datas,
-                    CMD = InverterCMD.SC_ClearAllAlarm,
+                    CMD = InverterCMD.ClearAllAlarm,
                     CareRecive = true,
                     RetryTime = 0,
                     timeout = TimeOut.ClearAllAlarm
                 });
                 // This blocks until the sending thread finishes the request; there is no outer
                 // timeout beyond the per-send wait set by timeout.
-                return WaitForResult(InverterCMD.SC_ClearAllAlarm);
+                return WaitForResult(InverterCMD.ClearAllAlarm);
 
 
             }

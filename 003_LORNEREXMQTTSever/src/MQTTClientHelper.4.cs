@@ -3,7 +3,6 @@ using LORNEREX.Inverter.Model;
 using LORNEREX.MQTTSever.Class;
 using LORNEREX.MQTTSever.Config;
 using MQTTnet;
-using MQTTnet.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -249,8 +248,8 @@ namespace LORNEREX.MQTTSever
                 // Only one alarm entry is sent per call, for the SN and line worked out above.
                 string SendData = obj.ToString();
                 // Unlike most commands here, this one is queued with three retries.
-                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.MC_AlarmReport, CareRecive = true, RetryTime = 3, timeout = TimeOut.ClearAlarm });
-                return WaitForResult(InverterCMD.MC_AlarmReport);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.ClearAlarm, CareRecive = true, RetryTime = 3, timeout = TimeOut.ClearAlarm });
+                return WaitForResult(InverterCMD.ClearAlarm);
             }
             catch (Exception e)
             {
@@ -293,31 +292,31 @@ namespace LORNEREX.MQTTSever
                             switch (alarmlist[i]["pT"].Value<string>())
                             {
                                 case "01":
-                                    singleAlarm.type = Alarmenum.VACCurrentUpperLimit;
+                                    singleAlarm.type = Alarmenum.Vin;
                                     // The decoded value is divided by 100. For example, a decoded
                                     // 2205 is stored as 22.05.
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "02":
-                                    singleAlarm.type = Alarmenum.VACVoltageLowerLimit;
+                                    singleAlarm.type = Alarmenum.Vout;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "03":
-                                    singleAlarm.type = Alarmenum.VACVoltageUpperLimit;
+                                    singleAlarm.type = Alarmenum.Iin;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "04":
-                                    singleAlarm.type = Alarmenum.VACFrequencyLowerLimit;
+                                    singleAlarm.type = Alarmenum.Iout;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "05":
-                                    singleAlarm.type = Alarmenum.VACFrequencyUpperLimit;
+                                    singleAlarm.type = Alarmenum.T;
                                     // This code applies an offset of 100 instead of a divisor. For
                                     // example, a decoded 125 is stored as 25.
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) - 100;
                                     break;
                                 case "06":
-                                    singleAlarm.type = Alarmenum.VACTemperatureOFF;
+                                    singleAlarm.type = Alarmenum.IReserve;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) - 100;
                                     break;
                             }
@@ -338,27 +337,27 @@ namespace LORNEREX.MQTTSever
                             switch (alarmlist[i]["pT"].Value<string>())
                             {
                                 case "01":
-                                    singleAlarm.type = Alarmenum.VACCurrentUpperLimit;
+                                    singleAlarm.type = Alarmenum.Vin;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "02":
-                                    singleAlarm.type = Alarmenum.VACVoltageLowerLimit;
+                                    singleAlarm.type = Alarmenum.Vout;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "03":
-                                    singleAlarm.type = Alarmenum.VACVoltageUpperLimit;
+                                    singleAlarm.type = Alarmenum.Iin;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "04":
-                                    singleAlarm.type = Alarmenum.VACFrequencyLowerLimit;
+                                    singleAlarm.type = Alarmenum.Iout;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) / 100;
                                     break;
                                 case "05":
-                                    singleAlarm.type = Alarmenum.VACFrequencyUpperLimit;
+                                    singleAlarm.type = Alarmenum.T;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) - 100;
                                     break;
                                 case "06":
-                                    singleAlarm.type = Alarmenum.VACTemperatureOFF;
+                                    singleAlarm.type = Alarmenum.IReserve;
                                     singleAlarm.Value = ChangeStringBytesToFloat(alarmlist[i]["pV"].Value<string>()) - 100;
                                     break;
                             }
@@ -388,22 +387,22 @@ namespace LORNEREX.MQTTSever
                     {
                         switch (result[i].Alarms[j].type)
                         {
-                            case Alarmenum.VACCurrentUpperLimit:
+                            case Alarmenum.Vin:
                                 obj["pT"] = "01";
                                 break;
-                            case Alarmenum.VACVoltageLowerLimit:
+                            case Alarmenum.Vout:
                                 obj["pT"] = "02";
                                 break;
-                            case Alarmenum.VACVoltageUpperLimit:
+                            case Alarmenum.Iin:
                                 obj["pT"] = "03";
                                 break;
-                            case Alarmenum.VACFrequencyLowerLimit:
+                            case Alarmenum.Iout:
                                 obj["pT"] = "04";
                                 break;
-                            case Alarmenum.VACFrequencyUpperLimit:
+                            case Alarmenum.T:
                                 obj["pT"] = "05";
                                 break;
-                            case Alarmenum.VACTemperatureOFF:
+                            case Alarmenum.IReserve:
                                 obj["pT"] = "06";
                                 break;
                         }
@@ -422,7 +421,7 @@ namespace LORNEREX.MQTTSever
                         string SendData = respobj.ToString();
                         // The response is fire-and-forget: CareRecive is false and nothing waits
                         // on it.
-                        RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.MC_AlarmReportResponse, CareRecive = false, RetryTime = 0, timeout = 1000 });
+                        RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.AlarmReport, CareRecive = false, RetryTime = 0, timeout = 1000 });
                     }
                 }
             }
@@ -455,8 +454,8 @@ namespace LORNEREX.MQTTSever
                 // The reset frame carries an empty msg with no devSN. It goes out exactly as
                 // built.
                 string SendData = obj.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.SC_ReSet, CareRecive = true, RetryTime = 0, timeout = TimeOut.SC_DBM });
-                return WaitForResult(InverterCMD.SC_ReSet);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.ReSet, CareRecive = true, RetryTime = 0, timeout = TimeOut.SC_DBM });
+                return WaitForResult(InverterCMD.ReSet);
             }
             catch (Exception e)
             {
@@ -551,8 +550,8 @@ namespace LORNEREX.MQTTSever
                 // the DC_ReadSlaveID command.
                 obj["msg"]["devSN"] = data.DC_SN;
                 string SendData = obj.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.DC_ReadSlaveID, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_SlaveIDRead });
-                return WaitForResult(InverterCMD.DC_ReadSlaveID);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.DC_SlaveIDRead, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_SlaveIDRead });
+                return WaitForResult(InverterCMD.DC_SlaveIDRead);
             }
             catch (Exception e)
             {

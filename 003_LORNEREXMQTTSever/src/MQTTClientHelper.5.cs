@@ -1,19 +1,15 @@
 using LORNEREX.CommonHelper;
 using LORNEREX.Inverter.CMD;
 using LORNEREX.Inverter.Model;
-using LORNEREX.Inverter.Protocal;
 using LORNEREX.MQTTSever.Class;
 using LORNEREX.MQTTSever.Config;
 using MQTTnet;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using LORNEREX.MQTTSever.DB.Model;
-using LORNEREX.MQTTSever.Helper;
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using LORNEREX.MQTTSever.DB.Service;
 using LORNEREX.Inverter;
 using System.Threading.Channels;
 

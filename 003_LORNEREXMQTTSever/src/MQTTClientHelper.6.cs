@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Text;
@@ -13,8 +14,6 @@ using LORNEREX.Inverter.CMD;
 using Newtonsoft.Json.Linq;
 using MQTTnet.Protocol;
 using MQTTnet;
-using MQTTnet.Client;
-using LORNEREX.Inverter.Factory;
 namespace LORNEREX.MQTTSever
 {
     public partial class MQTTClientHelper
@@ -33,8 +32,8 @@ namespace LORNEREX.MQTTSever
                 };
                 res["msg"]["devSN"] = data.DC_SN;
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.R_DC_ReadInfo, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_ReadInfo });
-                return WaitForResult(InverterCMD.R_DC_ReadInfo);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_ReadInfo, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_ReadInfo });
+                return WaitForResult(InverterCMD.DC_ReadInfo);
             }
             catch (Exception ex)
             {
@@ -61,8 +60,8 @@ namespace LORNEREX.MQTTSever
                 jo["index"] = data.meterEntity.MeterIndex[0];
                 (res["msg"]["indexList"] as JArray).Add(jo);
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.R_DC_ReadMeterInstance, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_ReadMeterInstance });
-                return WaitForResult(InverterCMD.R_DC_ReadMeterInstance);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_ReadMeterInstance, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_ReadMeterInstance });
+                return WaitForResult(InverterCMD.DC_ReadMeterInstance);
             }
             catch (Exception ex)
             {
@@ -92,8 +91,8 @@ namespace LORNEREX.MQTTSever
                 string sendData = res.ToString();
                 // This read is tried once with no retries, unlike most other commands, which retry
                 // three times.
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.R_DC_ReadMeter, CareRecive = true, RetryTime = 0, timeout = TimeOut.DC_ReadMeter });
-                return WaitForResult(InverterCMD.R_DC_ReadMeter);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_ReadMeter, CareRecive = true, RetryTime = 0, timeout = TimeOut.DC_ReadMeter });
+                return WaitForResult(InverterCMD.DC_ReadMeter);
             }
             catch (Exception ex)
             {
@@ -121,8 +120,8 @@ namespace LORNEREX.MQTTSever
                 res["msg"]["MCSN"] = data.MC_SN;
                 res["msg"]["data"] = "ff00";
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_MC_Close, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_Close });
-                return WaitForResult(InverterCMD.W_MC_Close);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.MC_Close, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_Close });
+                return WaitForResult(InverterCMD.MC_Close);
             }
             catch (Exception ex)
             {
@@ -150,8 +149,8 @@ namespace LORNEREX.MQTTSever
                 string sendData = res.ToString();
                 // With no MCSN this command addresses every controller on the collector; it has no
                 // retries, so one lost reply fails the call.
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_MC_Open_All, CareRecive = true, RetryTime = 0, timeout = TimeOut.MC_OpenAll });
-                return WaitForResult(InverterCMD.W_MC_Open_All);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.MC_OpenAll, CareRecive = true, RetryTime = 0, timeout = TimeOut.MC_OpenAll });
+                return WaitForResult(InverterCMD.MC_OpenAll);
             }
             catch (Exception ex)
             {
@@ -176,8 +175,8 @@ namespace LORNEREX.MQTTSever
                 res["msg"]["MCSN"] = data.MC_SN;
                 res["msg"]["data"] = "0000";
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_MC_Open, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_Open });
-                return WaitForResult(InverterCMD.W_MC_Open);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.MC_Open, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_Open });
+                return WaitForResult(InverterCMD.MC_Open);
             }
             catch (Exception ex)
             {
@@ -201,8 +200,8 @@ namespace LORNEREX.MQTTSever
                 res["msg"]["MCSN"] = data.MC_SN;
                 res["msg"]["data"] = "0000";
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_MC_ClearCurrent, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_ClearCurrent });
-                return WaitForResult(InverterCMD.W_MC_ClearCurrent);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.MC_ClearCurrent, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_ClearCurrent });
+                return WaitForResult(InverterCMD.MC_ClearCurrent);
             }
             catch (Exception ex)
             {
@@ -235,7 +234,7 @@ namespace LORNEREX.MQTTSever
                 // Time setting does not wait for a reply: CareRecive is false and the method
                 // reports success as soon as the request is queued, even if the collector never
                 // applies it.
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_DC_CheckTime, CareRecive = false, RetryTime = 1, timeout = TimeOut.DC_CheckTime });
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_CheckTime, CareRecive = false, RetryTime = 1, timeout = TimeOut.DC_CheckTime });
                 return OperatorResult.CreatSuccessResult();
             }
             catch (Exception ex)
@@ -279,8 +278,8 @@ namespace LORNEREX.MQTTSever
                     (res["msg"]["valList"] as JArray).Add(data.DSPData.dSPValues[i].Recive_value);
                 }
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_SC_WriteDSPParameter, CareRecive = true, RetryTime = 3, timeout = TimeOut.SC_WriteDSPParameter });
-                return WaitForResult(InverterCMD.W_SC_WriteDSPParameter);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.SC_WriteDSPParameter, CareRecive = true, RetryTime = 3, timeout = TimeOut.SC_WriteDSPParameter });
+                return WaitForResult(InverterCMD.SC_WriteDSPParameter);
             }
             catch (Exception ex)
             {
@@ -312,8 +311,8 @@ namespace LORNEREX.MQTTSever
 
 
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.R_SC_ReadDSPParameter, CareRecive = true, RetryTime = 3, timeout = TimeOut.SC_ReadDSPParameter });
-                return WaitForResult(InverterCMD.R_SC_ReadDSPParameter);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.SC_ReadDSPParameter, CareRecive = true, RetryTime = 3, timeout = TimeOut.SC_ReadDSPParameter });
+                return WaitForResult(InverterCMD.SC_ReadDSPParameter);
             }
             catch (Exception ex)
             {
@@ -338,8 +337,8 @@ namespace LORNEREX.MQTTSever
                 res["msg"]["index"] = data.MC_ReadSN_Index;
 
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.R_MC_ReadSN, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_ReadSN });
-                return WaitForResult(InverterCMD.R_MC_ReadSN);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.MC_ReadSN, CareRecive = true, RetryTime = 3, timeout = TimeOut.MC_ReadSN });
+                return WaitForResult(InverterCMD.MC_ReadSN);
             }
             catch (Exception ex)
             {
@@ -403,11 +402,11 @@ namespace LORNEREX.MQTTSever
                     res["msg"]["data"] = ByteHelper.ConvertBytesToBase64string(data.OTAData.byteslist[i].bytes);
 
                     string sendData = res.ToString();
-                    RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_DC_OTA, CareRecive = true, RetryTime = 3, timeout = TimeOut.OTA });
+                    RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.OTA, CareRecive = true, RetryTime = 3, timeout = TimeOut.OTA });
                     // The first packet that fails after its retries ends the whole update with a
                     // failure; the packets already sent are not resent, and a later call starts
                     // again from packet 1.
-                    if (!WaitForResult(InverterCMD.W_DC_OTA).IsSuccess)
+                    if (!WaitForResult(InverterCMD.OTA).IsSuccess)
                     {
                         return OperatorResult.CreatFailResult();
                     }
@@ -442,8 +441,8 @@ namespace LORNEREX.MQTTSever
                 // 32-bit two's-complement form of eight digits.
                 res["msg"]["slaveID"] = Convert.ToString(data.DC_SlaveID, 16).PadLeft(4, '0') ?? "";
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_DC_SlaveID, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_SlaveIDWrite });
-                return WaitForResult(InverterCMD.W_DC_SlaveID);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_SlaveIDWrite, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_SlaveIDWrite });
+                return WaitForResult(InverterCMD.DC_SlaveIDWrite);
             }
             catch (Exception ex)
             {
@@ -466,8 +465,8 @@ namespace LORNEREX.MQTTSever
                 // index is fixed at 1, so only that slot is ever written.
                 res["msg"]["index"] = 1;
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.W_DC_WriteSN, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_WriteSN });
-                return WaitForResult(InverterCMD.W_DC_WriteSN);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_WriteSN, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_WriteSN });
+                return WaitForResult(InverterCMD.DC_WriteSN);
             }
             catch (Exception ex)
             {
@@ -490,8 +489,8 @@ namespace LORNEREX.MQTTSever
                 // This request carries no devSN, unlike the other collector commands.
                 res["msg"]["index"] = 1;
                 string sendData = res.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.R_DC_ReadSN, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_ReadSN });
-                return WaitForResult(InverterCMD.R_DC_ReadSN);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = sendData, CMD = InverterCMD.DC_ReadSN, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_ReadSN });
+                return WaitForResult(InverterCMD.DC_ReadSN);
             }
             catch (Exception ex)
             {
@@ -516,10 +515,9 @@ namespace LORNEREX.MQTTSever
         /// <returns></returns>
         private async Task _client_ApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs arg)
         {
-            var payload = arg.ApplicationMessage.Payload;
-            // Replies are matched to waiting requests only through CMDAnalytical, which gets the
-            // raw topic and payload bytes.
-            CMDAnalytical.Instance.Analytical(arg.ApplicationMessage.Topic, payload);
+            // Client_ApplicationMessageReceivedAsync parses each message and queues it, so that
+            // replies are later matched to the waiting requests.
+            await Client_ApplicationMessageReceivedAsync(arg);
 
         }
         public async Task _client_DisconnectedAsync(MqttClientDisconnectedEventArgs arg)
@@ -620,7 +618,7 @@ namespace LORNEREX.MQTTSever
                 var message = new MqttApplicationMessage()
                 {
                     Topic = topic,
-                    Payload = Encoding.UTF8.GetBytes(content),
+                    Payload = new ReadOnlySequence<byte>(Encoding.UTF8.GetBytes(content)),
                     QualityOfServiceLevel = MqttQualityOfServiceLevel.AtLeastOnce,
                     Retain = false
                 };

@@ -1,7 +1,7 @@
 using LORNEREX.Inverter;
 using LORNEREX.Inverter.CMD;
 using LORNEREX.MQTTSever.Class;
-using MQTTnet.Client;
+using MQTTnet;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -13,143 +13,141 @@ namespace LORNEREX.MQTTSever
 {
     public partial class MQTTClientHelper
     {
-        public Inverter.Model.DevType type;
-
         /// <summary>
         /// Maps a four-character message type code to the inverter command it answers. Codes
-        /// shorter or longer than four characters give NoCMD; a four-character code not listed
+        /// shorter or longer than four characters give Count; a four-character code not listed
         /// throws ArgumentOutOfRangeException, so the caller must catch it.
         /// </summary>
         public InverterCMD GetCMDByType(string type,JObject obj)
         {
-            // A null type throws NullReferenceException here rather than returning NoCMD.
+            // A null type throws NullReferenceException here rather than returning Count.
             if (type.Length != 4)
-                return InverterCMD.NoCMD;
+                return InverterCMD.Count;
             // Matching is case-sensitive: "000a" is not "000A" and falls through to the throw.
             switch (type)
             {
                 case "0001":
-                    return InverterCMD.ReadSN;
+                    return InverterCMD.DC_CheckTime;
                 case "0002":
-                    return InverterCMD.ReadSN_E;
+                    return InverterCMD.SC_ReportInfo;
                 case "0003":
-                    return InverterCMD.ReadSN_Env;
+                    return InverterCMD.heartbeat;
                 case "0004":
-                    return InverterCMD.WriteSN;
+                    return InverterCMD.DC_ReadMeter;
                 case "0005":
-                    return InverterCMD.WriteSN;
+                    return InverterCMD.DC_ReadMeter;
                 case "0006":
-                    return InverterCMD.ReadSlaveID;
+                    return InverterCMD.DC_ReadMeterInstance;
                 case "0007":
-                    return InverterCMD.ReadSlaveID;
+                    return InverterCMD.DC_ReadMeterInstance;
                 // Only this code reads the message body; obj must hold msg.data as a string, or
                 // indexing throws.
                 case "0008":
                     {
-                        // A data value of "0000" picks the success commands, anything else the
-                        // error commands.
+                        // A data value of "0000" picks the open commands, anything else the
+                        // close commands.
                         if (obj["msg"]["data"].Value<string>().Equals("0000"))
                         {
                             // Whether msg carries an MCSN field picks between the two command
                             // variants, in both branches.
                             if (obj["msg"]["MCSN"] == null)
-                                return InverterCMD.OTA_DC2;
+                                return InverterCMD.MC_OpenAll;
                             else
-                                return InverterCMD.OTA_DC;
+                                return InverterCMD.MC_Open;
                         }
                         else
                         {
                             if (obj["msg"]["MCSN"] == null)
-                                return InverterCMD.OTA_DC_Err2;
+                                return InverterCMD.MC_CloseAll;
                             else
-                                return InverterCMD.OTA_DC_Err;
+                                return InverterCMD.MC_Close;
                         }
                     }
                 case "0009":
-                    return InverterCMD.OTA_MC;
+                    return InverterCMD.MC_ClearCurrent;
                 case "000A":
-                    return InverterCMD.WriteSlaveID;
+                    return InverterCMD.DC_SlaveIDWrite;
                 case "000B":
-                    return InverterCMD.WriteSlaveID;
+                    return InverterCMD.DC_SlaveIDWrite;
                 case "000C":
-                    return InverterCMD.WriteSlaveID_Env;
+                    return InverterCMD.DC_ReadRecord;
                 case "000D":
-                    return InverterCMD.WriteSlaveID_Env;
+                    return InverterCMD.DC_ReadRecord;
                 case "000E":
-                    return InverterCMD.ReadSC;
+                    return InverterCMD.DC_WriteRecord;
                 case "000F":
-                    return InverterCMD.ReadSC;
+                    return InverterCMD.DC_WriteRecord;
                 case "0010":
-                    return InverterCMD.CheckTime;
+                    return InverterCMD.DC_ReadInfo;
                 case "0011":
-                    return InverterCMD.CheckTime;
+                    return InverterCMD.DC_ReadInfo;
                 case "0012":
-                    return InverterCMD.ClearAlComand;
+                    return InverterCMD.DC_ReadRunningParameter;
                 case "0013":
-                    return InverterCMD.ClearAlComand;
+                    return InverterCMD.DC_ReadRunningParameter;
                 case "0014":
-                    return InverterCMD.ClearCurrentTime;
+                    return InverterCMD.DC_SetRunningParameter;
                 case "0015":
-                    return InverterCMD.ClearCurrentTime;
+                    return InverterCMD.DC_SetRunningParameter;
                 case "0016":
-                    return InverterCMD.OpenCMD;
+                    return InverterCMD.MC_ReadRunningParameter;
                 case "0017":
-                    return InverterCMD.OpenCMD;
+                    return InverterCMD.MC_ReadRunningParameter;
                 case "0018":
-                    return InverterCMD.CloseCMD;
+                    return InverterCMD.MC_SetRunningParameter;
                 case "0019":
-                    return InverterCMD.CloseCMD;
+                    return InverterCMD.MC_SetRunningParameter;
                 case "001A":
-                    return InverterCMD.ReadFlag;
+                    return InverterCMD.OTA;
                 case "001B":
-                    return InverterCMD.ReadFlag;
+                    return InverterCMD.OTA;
                 case "001C":
-                    return InverterCMD.ReadData;
+                    return InverterCMD.SC_DBM;
                 case "001D":
-                    return InverterCMD.ReadData;
+                    return InverterCMD.SC_DBM;
                 // Codes "001E" and "001F" are not listed and reach the throw.
                 case "0020":
-                    return InverterCMD.ReadInfo;
+                    return InverterCMD.AlarmReport;
                 case "0021":
-                    return InverterCMD.ReadInfo;
+                    return InverterCMD.AlarmReport;
                 case "0022":
-                    return InverterCMD.ReadInfo_E;
+                    return InverterCMD.ClearAlarm;
                 case "0023":
-                    return InverterCMD.ReadInfo_E;
+                    return InverterCMD.ClearAlarm;
                 case "0024":
-                    return InverterCMD.Read_Env;
+                    return InverterCMD.ClearAllAlarm;
                 case "0025":
-                    return InverterCMD.Read_Env;
+                    return InverterCMD.ClearAllAlarm;
                 case "1011":
-                    return InverterCMD.SetParameter;
+                    return InverterCMD.DC_ReadSN;
                 case "1012":
-                    return InverterCMD.SetParameter;
+                    return InverterCMD.DC_ReadSN;
                 case "1013":
-                    return InverterCMD.SetParameter_E;
+                    return InverterCMD.DC_WriteSN;
                 case "1014":
-                    return InverterCMD.SetParameter_E;
+                    return InverterCMD.DC_WriteSN;
                 case "1015":
-                    return InverterCMD.ReadFlag_Env;
+                    return InverterCMD.MC_ReadSN;
                 case "1016":
-                    return InverterCMD.ReadFlag_Env;
+                    return InverterCMD.MC_ReadSN;
                 case "1017":
-                    return InverterCMD.SetSPEsParameter;
+                    return InverterCMD.DC_SlaveIDRead;
                 case "1018":
-                    return InverterCMD.SetSPEsParameter;
+                    return InverterCMD.DC_SlaveIDRead;
                 case "1019":
-                    return InverterCMD.OTA_DC_ByMCU;
+                    return InverterCMD.SwitchMode;
                 case "101A":
-                    return InverterCMD.OTA_DC_ByMCU;
+                    return InverterCMD.SwitchMode;
                 case "2001":
-                    return InverterCMD.ReadRunParameter;
+                    return InverterCMD.SC_ReadInfo;
                 case "2002":
-                    return InverterCMD.ReadRunParameter_E;
+                    return InverterCMD.SC_ReadDSPParameter;
                 case "2003":
-                    return InverterCMD.ReadRunParameter_E;
+                    return InverterCMD.SC_ReadDSPParameter;
                 case "2004":
-                    return InverterCMD.ReadMC_RunParameter;
+                    return InverterCMD.SC_WriteDSPParameter;
                 case "2005":
-                    return InverterCMD.ReadMC_RunParameter;
+                    return InverterCMD.SC_WriteDSPParameter;
             }
             // Reached by any four-character code with no case above, e.g. "0026" or "1010".
             throw new ArgumentOutOfRangeException(nameof(type), type, null);
@@ -169,7 +167,7 @@ namespace LORNEREX.MQTTSever
                 // so the message is dropped.
                 var obj = JsonConvert.DeserializeObject<JObject>(text);
                 var type = obj["type"].Value<string>();
-                var r = InverterCMD.NoCMD;
+                var r = InverterCMD.Count;
                 // An unknown four-character type throws here, so it is never enqueued.
                 r = GetCMDByType(type, obj);
                 // The raw text is queued together with its type and command so the consumer can

@@ -2,10 +2,8 @@ using LORNEREX.Inverter.CMD;
 using LORNEREX.Inverter.Model;
 using LORNEREX.MQTTSever.Class;
 using LORNEREX.MQTTSever.Config;
-using LORNEREX.MQTTSever.Expend;
 using LORNEREX.CommonHelper;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -116,7 +114,7 @@ namespace LORNEREX.MQTTSever
         /// </summary>
         public MQTTClientHelper()
         {
-            var mqttFactory = new MqttFactory();
+            var mqttFactory = new MqttClientFactory();
             this._client = mqttFactory.CreateMqttClient();
             mqttClientOptions = new MqttClientOptionsBuilder()
                 .WithTcpServer("127.0.0.1")
@@ -149,7 +147,7 @@ namespace LORNEREX.MQTTSever
         /// </summary>
         public MQTTClientHelper(string ip, int port)
         {
-            var mqttFactory = new MqttFactory();
+            var mqttFactory = new MqttClientFactory();
             this._client = mqttFactory.CreateMqttClient();
             mqttClientOptions = new MqttClientOptionsBuilder()
                 .WithTcpServer(ip, port)
@@ -187,6 +185,13 @@ namespace LORNEREX.MQTTSever
             }
         }
         /// <summary>
+        /// Command names of the requests still queued, oldest first.
+        /// </summary>
+        public List<string> RequestList()
+        {
+            return RequestQueue.Select(r => r.CMD.ToString()).ToList();
+        }
+        /// <summary>
         /// 处理接收缓存队列
         /// </summary>
         /// <param name="o"></param>
@@ -204,11 +209,11 @@ namespace LORNEREX.MQTTSever
                 if (DealQueue.TryDequeue(out reciveEntity))
                 {
                     // Status and check reports need no matching request and are discarded here.
-                    if (reciveEntity.CMD.Equals(InverterCMD.DeviceStatus))
+                    if (reciveEntity.CMD.Equals(InverterCMD.SC_ReportInfo))
                     {
                         return;
                     }
-                    else if (reciveEntity.CMD.Equals(InverterCMD.DC_Check))
+                    else if (reciveEntity.CMD.Equals(InverterCMD.heartbeat))
                     {
                         return;
                     }
@@ -219,7 +224,7 @@ namespace LORNEREX.MQTTSever
                         GeneraterDC_CheckTime(new OperatorData());
                         return;
                     }
-                    else if (reciveEntity.CMD.Equals(InverterCMD.AlarmReportReq))
+                    else if (reciveEntity.CMD.Equals(InverterCMD.AlarmReport))
                     {
                         // Alarm reports are answered by the client itself and never complete an
                         // operator request.
@@ -266,17 +271,17 @@ namespace LORNEREX.MQTTSever
             {
                 switch (reciveEntity.CMD)
                 {
-                    case InverterCMD.SC_ClearAllAlarm:
+                    case InverterCMD.ClearAllAlarm:
                         {
                             Deal_ClearAllAlarm(reciveEntity);
                         }
                         break;
-                    case InverterCMD.SC_SwitchMode:
+                    case InverterCMD.SwitchMode:
                         {
                             Deal_SwitchMode(reciveEntity);
                         }
                         break;
-                    case InverterCMD.SC_ClearAlarm:
+                    case InverterCMD.ClearAlarm:
                         {
                             Deal_ClearAlarm(reciveEntity);
                         }
@@ -431,7 +436,7 @@ namespace LORNEREX.MQTTSever
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
                 // Events are indexed by the command's enum value, so every InverterCMD handled
                 // here must have a value below the 40 events created in CreatemreEvent.
-                ReqReciveMreEvent[(int)InverterCMD.SC_ClearAllAlarm].Set();
+                ReqReciveMreEvent[(int)InverterCMD.ClearAllAlarm].Set();
             }
             catch (Exception ex)
             {
@@ -442,7 +447,7 @@ namespace LORNEREX.MQTTSever
                 // Even when parsing fails the waiting request is still given a failed result and
                 // released, so a caller never waits on a reply that arrived but could not be read.
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
-                ReqReciveMreEvent[(int)InverterCMD.SC_ClearAllAlarm].Set();
+                ReqReciveMreEvent[(int)InverterCMD.ClearAllAlarm].Set();
             }
         }
         private void Deal_SwitchMode(ReciveEntity reciveEntity)
@@ -469,7 +474,7 @@ namespace LORNEREX.MQTTSever
                 }
                 //放入队列
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
-                ReqReciveMreEvent[(int)InverterCMD.SC_SwitchMode].Set();
+                ReqReciveMreEvent[(int)InverterCMD.SwitchMode].Set();
             }
             catch (Exception ex)
             {
@@ -479,7 +484,7 @@ namespace LORNEREX.MQTTSever
                 OperatorResult.Datas = reciveEntity.ReciveData;
                 OperatorResult.IsSuccess = false;
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
-                ReqReciveMreEvent[(int)InverterCMD.SC_SwitchMode].Set();
+                ReqReciveMreEvent[(int)InverterCMD.SwitchMode].Set();
             }
         }
         private void Deal_MC_CloseAll(ReciveEntity reciveEntity)
@@ -537,7 +542,7 @@ namespace LORNEREX.MQTTSever
                 }
                 //放入队列
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
-                ReqReciveMreEvent[(int)InverterCMD.SC_ClearAlarm].Set();
+                ReqReciveMreEvent[(int)InverterCMD.ClearAlarm].Set();
             }
             catch (Exception ex)
             {
@@ -547,7 +552,7 @@ namespace LORNEREX.MQTTSever
                 OperatorResult.Datas = reciveEntity.ReciveData;
                 OperatorResult.IsSuccess = false;
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
-                ReqReciveMreEvent[(int)InverterCMD.SC_ClearAlarm].Set();
+                ReqReciveMreEvent[(int)InverterCMD.ClearAlarm].Set();
             }
 
 

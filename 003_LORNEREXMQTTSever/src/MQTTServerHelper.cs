@@ -3,7 +3,7 @@ using LORNEREX.Inverter;
 using LORNEREX.Inverter.Model;
 using LORNEREX.MQTTSever.Log;
 using MQTTnet;
-using MQTTnet.Diagnostics;
+using MQTTnet.Diagnostics.Logger;
 using MQTTnet.Server;
 using System;
 using System.Threading.Tasks;
@@ -53,7 +53,7 @@ namespace LORNEREX.MQTTSever
         {
             var logger = new MqttNetEventLogger();
             MqttNetConsoleLogger.ForwardToConsole(logger);
-            var mqttFactory = new MqttFactory(logger);
+            var mqttFactory = new MqttServerFactory(logger);
 
             // Listens on the library's default plain endpoint.
             var mqttServerOptions = new MqttServerOptionsBuilder()
@@ -132,7 +132,7 @@ namespace LORNEREX.MQTTSever
                     currentSN = sn;
                     // A first segment of "DCON" means a DC device; any other value is treated as
                     // MC.
-                    DevType = arg.TopicFilter.Topic.Split('/')[0].Equals("DCON") ? DevType.DC : DevType.MC;
+                    DevType = arg.TopicFilter.Topic.Split('/')[0].Equals("DCON") ? DevType.DCON : DevType.SCON;
                     if (_DevChange != null)
                         _DevChange.Invoke(this, new DevStatus { SN = currentSN, type = DevType, Status = true });
                 }
