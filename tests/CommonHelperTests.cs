@@ -196,7 +196,7 @@ namespace LORNEREX.Tests
             log.RecordLog("first line");
             log.RecordError(new InvalidOperationException("second line"));
             var now = DateTime.Now;
-            var file = Path.Combine(Environment.CurrentDirectory, $"Log\\TestLog\\{now:yyyyMMdd}", $"{now:yyyyMMdd_HH}.log");
+            var file = Path.Combine(AppContext.BaseDirectory, $"Log\\TestLog\\{now:yyyyMMdd}", $"{now:yyyyMMdd_HH}.log");
             var text = File.ReadAllText(file);
             Assert.Contains("first line", text);
             Assert.Contains("InvalidOperationException: second line", text);
