@@ -30,6 +30,7 @@ namespace LORNEREX.Tests
         [InlineData("0018 0019", InverterCMD.MC_SetRunningParameter)]
         [InlineData("001A 001B", InverterCMD.OTA)]
         [InlineData("001C 001D", InverterCMD.SC_DBM)]
+        [InlineData("001E 001F", InverterCMD.ReSet)]
         [InlineData("0020 0021", InverterCMD.AlarmReport)]
         [InlineData("0022 0023", InverterCMD.ClearAlarm)]
         [InlineData("0024 0025", InverterCMD.ClearAllAlarm)]

@@ -195,8 +195,8 @@ namespace LORNEREX.MQTTSever
                 // devSN.
                 obj["msg"]["data"] = "ff00";
                 string SendData = obj.ToString();
-                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.MC_OpenAll, CareRecive = true, RetryTime = 0, timeout = TimeOut.MC_OpenAll });
-                return WaitForResult(InverterCMD.MC_OpenAll);
+                RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.MC_CloseAll, CareRecive = true, RetryTime = 0, timeout = TimeOut.MC_OpenAll });
+                return WaitForResult(InverterCMD.MC_CloseAll);
             }
             catch (Exception e)
             {

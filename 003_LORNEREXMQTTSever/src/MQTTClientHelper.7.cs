@@ -105,7 +105,10 @@ namespace LORNEREX.MQTTSever
                     return InverterCMD.SC_DBM;
                 case "001D":
                     return InverterCMD.SC_DBM;
-                // Codes "001E" and "001F" are not listed and reach the throw.
+                case "001E":
+                    return InverterCMD.ReSet;
+                case "001F":
+                    return InverterCMD.ReSet;
                 case "0020":
                     return InverterCMD.AlarmReport;
                 case "0021":

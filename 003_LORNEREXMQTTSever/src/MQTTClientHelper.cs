@@ -281,6 +281,11 @@ namespace LORNEREX.MQTTSever
                             Deal_SwitchMode(reciveEntity);
                         }
                         break;
+                    case InverterCMD.ReSet:
+                        {
+                            Deal_ReSet(reciveEntity);
+                        }
+                        break;
                     case InverterCMD.ClearAlarm:
                         {
                             Deal_ClearAlarm(reciveEntity);
@@ -485,6 +490,41 @@ namespace LORNEREX.MQTTSever
                 OperatorResult.IsSuccess = false;
                 RequestQueue.ToList()[0].operatorResult = OperatorResult;
                 ReqReciveMreEvent[(int)InverterCMD.SwitchMode].Set();
+            }
+        }
+        private void Deal_ReSet(ReciveEntity reciveEntity)
+        {
+            try
+            {
+
+                OperatorResult OperatorResult = new OperatorResult();
+
+
+                JObject jHeart = (JObject)JsonConvert.DeserializeObject(reciveEntity.ReciveData);
+                if (int.Parse(jHeart["ret"].Value<int>().ToString()) == 0)
+                {
+                    OperatorResult.Datas = reciveEntity.ReciveData;
+                    OperatorResult.IsSuccess = true;
+
+                }
+                else
+                {
+                    OperatorResult.Datas = reciveEntity.ReciveData;
+                    OperatorResult.IsSuccess = false;
+                }
+                //放入队列
+                RequestQueue.ToList()[0].operatorResult = OperatorResult;
+                ReqReciveMreEvent[(int)InverterCMD.ReSet].Set();
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.RecordError(ex);
+
+                OperatorResult OperatorResult = new OperatorResult();
+                OperatorResult.Datas = reciveEntity.ReciveData;
+                OperatorResult.IsSuccess = false;
+                RequestQueue.ToList()[0].operatorResult = OperatorResult;
+                ReqReciveMreEvent[(int)InverterCMD.ReSet].Set();
             }
         }
         private void Deal_MC_CloseAll(ReciveEntity reciveEntity)

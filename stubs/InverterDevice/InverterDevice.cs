@@ -56,7 +56,7 @@ namespace LORNEREX.Stubs
             while ((line = Console.ReadLine()) != null)
             {
                 if (line.Trim() == "alarm") await device.SendAlarmAsync();
-                if (line.Trim() == "time") await device.Publish(new JObject { ["type"] = "0001", ["seq"] = 1, ["dev"] = 1, ["msg"] = new JObject() });
+                if (line.Trim() == "time") await device.AskTimeAsync();
             }
             await device.StopAsync();
         }
@@ -109,6 +109,11 @@ namespace LORNEREX.Stubs
                 }
             }
             return Publish(new JObject { ["type"] = "0020", ["seq"] = 1, ["dev"] = 1, ["msg"] = new JObject { ["alarmList"] = alarms } });
+        }
+
+        public Task AskTimeAsync()
+        {
+            return Publish(new JObject { ["type"] = "0001", ["seq"] = 1, ["dev"] = 1, ["msg"] = new JObject() });
         }
 
         async Task Receive(string text)
