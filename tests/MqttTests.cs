@@ -4,6 +4,8 @@ using LORNEREX.Inverter.CMD;
 using LORNEREX.Inverter.Model;
 using LORNEREX.MQTTSever;
 using LORNEREX.MQTTSever.Config;
+using LORNEREX.MQTTSever.Log;
+using MQTTnet.Diagnostics.Logger;
 using LORNEREX.Stubs;
 using Xunit;
 
@@ -18,7 +20,7 @@ namespace LORNEREX.Tests
         public MQTTServerHelper Server;
         public IInverter Inverter = new Inverter_MQTT();
         public InverterDevice Device = new InverterDevice(SN);
-        public ConcurrentQueue<string> Info = new ConcurrentQueue<string>(), Logs = new ConcurrentQueue<string>();
+        public ConcurrentQueue<string> Info = new ConcurrentQueue<string>(), Logs = new ConcurrentQueue<string>(), Reacts = new ConcurrentQueue<string>();
         public ConcurrentQueue<DevStatus> Changes = new ConcurrentQueue<DevStatus>();
         public ConcurrentQueue<bool> States = new ConcurrentQueue<bool>();
         public ConcurrentQueue<AlarmEntity> Alarms = new ConcurrentQueue<AlarmEntity>();
@@ -33,6 +35,7 @@ namespace LORNEREX.Tests
             Server.DevChange += Inverter.DevStatusChange;
             Inverter.State += (s, e) => States.Enqueue(e);
             Inverter.Log += (s, e) => Logs.Enqueue(e);
+            Inverter.React += (s, e) => Reacts.Enqueue(e);
             Inverter.Alarm += (s, e) => Alarms.Enqueue((AlarmEntity)e);
             Inverter.Init();
             Assert.True(await Server.Start());
@@ -106,6 +109,17 @@ namespace LORNEREX.Tests
             await MqttFixture.WaitFor(() => f.Changes.Any(c => c.SN == MqttFixture.SN && !c.Status));
             Assert.Contains($"CLient ID: {MqttFixture.SN} 断开", f.Info);
             await f.Rejoin(() => device.StartAsync());
+
+            var console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            var logger = new MqttNetEventLogger();
+            MqttNetConsoleLogger.ForwardToConsole(logger);
+            MqttNetConsoleLogger.ForwardToConsole(logger);
+            logger.Publish(MqttNetLogLevel.Warning, "test", "broker note", null, null);
+            Console.SetOut(console);
+            Assert.Single(output.ToString().Split('\n'), l => l.Contains("[test] [Warning]: broker note"));
+            Assert.Throws<ArgumentNullException>(() => MqttNetConsoleLogger.ForwardToConsole(null));
         }
 
         [Fact]
@@ -124,6 +138,8 @@ namespace LORNEREX.Tests
             // A new session has no subscriptions: the host hands the controller's status in again.
             await f.Rejoin(async () => inverter.DevStatusChange(this, new DevStatus { SN = MqttFixture.SN, type = DevType.DCON, Status = true }));
             Assert.True((await Send(InverterCMD.DC_ReadSN)).IsSuccess);
+            Assert.Contains(f.Reacts, r => r.StartsWith("发送: {\"type\":\"1011\""));
+            Assert.Contains(f.Reacts, r => r.StartsWith("收到: {\"type\":\"1011\""));
         }
 
         [Fact]
@@ -319,9 +335,12 @@ namespace LORNEREX.Tests
 
             await device.StopAsync();
             await MqttFixture.WaitFor(() => f.Changes.LastOrDefault()?.Status == false);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             var waiting = Task.Run(() => Send(InverterCMD.DC_ReadMeter, Meter(1)));
             await MqttFixture.WaitFor(() => inverter.RequestList().Contains("DC_ReadMeter"));
             Assert.False((await waiting).IsSuccess);
+            // The wait is the 1500 ms of Config/TimeOutConfig.json, not the default 3000 ms.
+            Assert.InRange(clock.ElapsedMilliseconds, 1500, 2900);
             Assert.Empty(inverter.RequestList());
             await f.Rejoin(() => device.StartAsync());
         }
