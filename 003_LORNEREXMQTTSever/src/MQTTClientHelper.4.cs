@@ -547,7 +547,7 @@ namespace LORNEREX.MQTTSever
                 {"msg",new JObject() },
             };
                 // The slave ID read addresses the battery box by DC_SN. The reply is awaited under
-                // the DC_ReadSlaveID command.
+                // the DC_SlaveIDRead command.
                 obj["msg"]["devSN"] = data.DC_SN;
                 string SendData = obj.ToString();
                 RequestQueue.Enqueue(new RequestEntity() { SendData = SendData, CMD = InverterCMD.DC_SlaveIDRead, CareRecive = true, RetryTime = 3, timeout = TimeOut.DC_SlaveIDRead });
