@@ -132,13 +132,16 @@ namespace LORNEREX.MQTTSever
 
             CreatemreEvent();
             Task.Run(() => {
-                // Both polling timers start once with due time 0 and no period; each callback
-                // re-arms its own timer, keeping one pass at a time per queue.
-                t1 = new Timer(new TimerCallback(DealReciveQueueThread), null, 0, -1);
+                // Both polling timers are created disarmed and armed once, with no period, only
+                // after they are stored; each callback re-arms its own timer, keeping one pass at
+                // a time per queue.
+                t1 = new Timer(new TimerCallback(DealReciveQueueThread), null, Timeout.Infinite, -1);
+                t1.Change(0, -1);
             });
             Task.Run(() =>
             {
-                t2 = new Timer(new TimerCallback(DealRequestThread), null, 0, -1);
+                t2 = new Timer(new TimerCallback(DealRequestThread), null, Timeout.Infinite, -1);
+                t2.Change(0, -1);
             });
         }
         /// <summary>
@@ -164,11 +167,13 @@ namespace LORNEREX.MQTTSever
 
             CreatemreEvent();
             Task.Run(() => {
-                t1 = new Timer(new TimerCallback(DealReciveQueueThread), null, 0, -1);
+                t1 = new Timer(new TimerCallback(DealReciveQueueThread), null, Timeout.Infinite, -1);
+                t1.Change(0, -1);
             });
             Task.Run(() =>
             {
-                t2 = new Timer(new TimerCallback(DealRequestThread), null, 0, -1);
+                t2 = new Timer(new TimerCallback(DealRequestThread), null, Timeout.Infinite, -1);
+                t2.Change(0, -1);
             });
         }
         /// <summary>
