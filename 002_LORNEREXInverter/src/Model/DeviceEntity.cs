@@ -93,9 +93,8 @@ namespace LORNEREX.Inverter.Model
                 }
             }
 
-            // Always one more than Count / Length, so 20 modules with length 10 give 3 entries,
-            // and the last entry holds a count of 0.
-            int number = mCEntities.Count / Length + 1;
+            // One entry per group, so 20 modules with length 10 give 2 entries of 10.
+            int number = GGroupNum;
 
             // Big-endian total module count, for example 25 gives 00 19.
             FileNum = ConvertUshortToBytes(new ushort[1] { (ushort)mCEntities.Count() });
