@@ -72,6 +72,7 @@ namespace LORNEREX.Tests
             public string Name { get; set; }
             public DayOfWeek Day { get; set; }
             public List<int> Values { get; set; }
+            public int? Level { get; set; }
         }
 
         [Fact]
@@ -113,6 +114,10 @@ namespace LORNEREX.Tests
             var onDrive = Path.Combine(drive, name);
             Assert.True(DicHelper.CreateDic(drive + "\\" + name, true));
             Assert.True(DicHelper.CheckDic(onDrive));
+            // Each further segment is created inside the one before it.
+            Assert.True(DicHelper.CreateDic(drive + "\\" + name + "\\" + name, true));
+            Assert.True(DicHelper.CheckDic(Path.Combine(onDrive, name)));
+            DicHelper.DeleteDic(Path.Combine(onDrive, name));
             DicHelper.DeleteDic(onDrive);
             Assert.False(DicHelper.CreateDic("nodrive\\" + name, true));
             Assert.False(DicHelper.CreateDic(name, true));
@@ -143,12 +148,13 @@ namespace LORNEREX.Tests
             sheet.GetRow(0).CreateCell(1).SetCellValue("");
             sheet.CreateRow(1).CreateCell(0).SetCellValue(7);
             sheet.CreateRow(2).CreateCell(0).SetCellValue("");
+            // Row 3 is missing altogether and is skipped like the empty row 2.
+            sheet.CreateRow(4).CreateCell(0).SetCellValue(8);
             var xlsPath = Path.Combine(dir, "t.xls");
             Assert.True(ExcelHelper.SaveToExcel(xlsPath, xls));
             var fromXls = ExcelHelper.ExcelToTable(xlsPath);
             Assert.Equal("Columns1", fromXls.Columns[1].ColumnName);
-            Assert.Single(fromXls.Rows);
-            Assert.Equal("7", fromXls.Rows[0]["N"]);
+            Assert.Equal(new[] { "7", "8" }, fromXls.Rows.Cast<DataRow>().Select(r => r["N"]));
             File.WriteAllText(Path.Combine(dir, "t.csv"), "N");
             Assert.Null(ExcelHelper.ExcelToTable(Path.Combine(dir, "t.csv")));
             Assert.False(ExcelHelper.SaveToExcel(Path.Combine(dir, "missing", "t.xlsx"), new XSSFWorkbook()));
@@ -166,6 +172,7 @@ namespace LORNEREX.Tests
             row1.CreateCell(0).SetCellValue(42);
             row1.CreateCell(1).SetCellValue(true);
             sheet.CreateRow(3).CreateCell(0).SetCellValue("last");
+            sheet.GetRow(3).CreateCell(2).SetCellValue("wide");
 
             // The header row counts as data and the missing row 2 is skipped.
             var table = ExcelHelper.GetTableBySheet(sheet);
@@ -173,6 +180,8 @@ namespace LORNEREX.Tests
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal("42", table.Rows[1][0]);
             Assert.Equal("last", table.Rows[2][0]);
+            // A row wider than the header adds the columns it needs.
+            Assert.Equal("wide", table.Rows[2][2]);
 
             Assert.Equal(42.0, ExcelHelper.GetValueType(row1.GetCell(0)));
             Assert.Equal(true, ExcelHelper.GetValueType(row1.GetCell(1)));
@@ -184,8 +193,10 @@ namespace LORNEREX.Tests
             Assert.Equal(0, ExcelHelper.GetValue(sheet.GetRow(0).GetCell(0), CellType.Numeric));
 
             var list = ExcelHelper.ToDataTable(new List<Sample> { new Sample { Name = "x", Day = DayOfWeek.Monday } });
-            Assert.Equal(new[] { "Name", "Day", "Values" }, list.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Name", "Day", "Values", "Level" }, list.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(typeof(DayOfWeek), list.Columns["Day"].DataType);
+            // A nullable property gets a column of its underlying type.
+            Assert.Equal(typeof(int), list.Columns["Level"].DataType);
             Assert.Equal("x", list.Rows[0]["Name"]);
         }
 

@@ -21,16 +21,16 @@ namespace LORNEREX.CommonHelper
                         var dicArr = Dic.Split("\\").ToList();
                         var Drives = Directory.GetLogicalDrives().ToList();
                         // GetLogicalDrives returns entries like "C:\", while the split gives "C:",
-                        // so this comparison depends on the form of Dic.
-                        if (Drives.Contains(dicArr[0]))
+                        // so the drive is matched without its trailing separator.
+                        var drive = Drives.FirstOrDefault(d => d.TrimEnd('\\') == dicArr[0]);
+                        if (drive != null)
                         {
-                            string dic = string.Empty;
+                            string dic = drive;
                             for (int i = 1; i < diccount; i++)
                             {
-                                // Each segment is combined only with the drive part, not with the
-                                // preceding segments, so nested paths are created as siblings
-                                // under the drive root.
-                                dic = Path.Combine(dicArr[0], dicArr[i]);
+                                // Each segment is combined with the path built so far, so nested
+                                // paths are created one inside the other.
+                                dic = Path.Combine(dic, dicArr[i]);
                                 if (!Directory.Exists(dic))
                                 {
                                     Directory.CreateDirectory(dic);

@@ -64,9 +64,9 @@ namespace LORNEREX.CommonHelper
                 bool hasValue = false;
                 foreach (int j in columns)
                 {
-                    // A physically missing row makes GetRow return null and throws here;
-                    // GetTableBySheet checks for this.
-                    dr[j] = GetValueType(sheet.GetRow(i).GetCell(j));
+                    // A physically missing row makes GetRow return null; its cells read as empty
+                    // and the row is skipped.
+                    dr[j] = GetValueType(sheet.GetRow(i)?.GetCell(j));
                     if (dr[j] != null && dr[j].ToString() != string.Empty)
                     {
                         hasValue = true;
@@ -196,8 +196,8 @@ namespace LORNEREX.CommonHelper
             for (int j = 0; j < headerRow.LastCellNum; j++)
             {
                 object obj = GetValueType(headerRow.GetCell(j));
-                // Column count comes from the header row; a later row with more cells than that
-                // makes dr[j] throw.
+                // Column count starts from the header row; a later row with more cells adds the
+                // columns it needs.
                 dt.Columns.Add(new DataColumn(string.Empty));
             }
             for (int i = sheet.FirstRowNum; i <= sheet.LastRowNum; i++)
@@ -211,7 +211,10 @@ namespace LORNEREX.CommonHelper
                     // cells, which makes the loop start at -1.
                     for (int j = rows.FirstCellNum; j < rows.LastCellNum; j++)
                     {
-
+                        if (j >= dt.Columns.Count)
+                        {
+                            dt.Columns.Add(new DataColumn(string.Empty));
+                        }
                         dr[j] = GetValueType(sheet.GetRow(i).GetCell(j));
 
                         if (dr[j] != null && dr[j].ToString() != string.Empty)
@@ -385,7 +388,9 @@ namespace LORNEREX.CommonHelper
             //以类的属性名创建datatable列 
             PropertyInfo[] props = typeof(T).GetProperties(); //获取类的所有属性集合 
             DataTable dt = new DataTable();
-            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, p.PropertyType)).ToArray()); //添加datatable的列 
+            // DataColumn takes no Nullable type, so a nullable property gets a column of its
+            // underlying type.
+            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)).ToArray()); //添加datatable的列 
 
 
             if (collection.Count() > 0)

@@ -54,10 +54,12 @@ namespace LORNEREX.CommonHelper
                 logger.Level = Level.All;
 
 
-                // BasicConfigurator adds a console appender to the root logger on each new logger
-                // name, so messages also reach the console and repeated calls add repeated
-                // appenders.
-                BasicConfigurator.Configure();
+                // BasicConfigurator adds a console appender to the root logger, so messages also
+                // reach the console; it runs only once, so each message is printed once.
+                if (!LogManager.GetRepository().Configured)
+                {
+                    BasicConfigurator.Configure();
+                }
                 // GetEntryAssembly can return null when no managed entry point exists, making this
                 // throw.
                 var assName = Assembly.GetEntryAssembly().GetName().Name;

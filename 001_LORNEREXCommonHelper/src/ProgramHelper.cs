@@ -14,9 +14,16 @@ namespace LORNEREX.CommonHelper
 
             foreach (Process item in processes)
             {
-                if (item.Id != currentProcess.Id && item.MainModule.FileName == currentProcess.MainModule.FileName)
+                try
                 {
-                    return false;
+                    if (item.Id != currentProcess.Id && item.MainModule.FileName == currentProcess.MainModule.FileName)
+                    {
+                        return false;
+                    }
+                }
+                catch (Exception)
+                {
+                    // A process whose module cannot be read, such as another user's, is passed over.
                 }
             }
 

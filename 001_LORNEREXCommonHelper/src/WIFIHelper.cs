@@ -18,7 +18,8 @@ namespace LORNEREX.CommonHelper
             {
                 var wlanConnectionAttributes = wlanInterface.CurrentConnection;
                 bool isConnected = !EqualityComparer<NativeWifi.Wlan.WlanConnectionAttributes>.Default.Equals(wlanConnectionAttributes, default(NativeWifi.Wlan.WlanConnectionAttributes));
-                string ssid = Encoding.ASCII.GetString(wlanConnectionAttributes.wlanAssociationAttributes.dot11Ssid.SSID).TrimEnd('\0');
+                // An adapter that is not connected has no SSID to read.
+                string ssid = isConnected ? Encoding.ASCII.GetString(wlanConnectionAttributes.wlanAssociationAttributes.dot11Ssid.SSID).TrimEnd('\0') : string.Empty;
                 bool isVaildSSID = ssid.Length.Equals(12);
                 if (isConnected&& isVaildSSID)
                 {
