@@ -104,6 +104,8 @@ namespace LORNEREX.Tests
             Assert.Contains("MQTT Server启动", f.Info);
             Assert.Contains($"CLient ID: {MqttFixture.SN} 连接", f.Info);
             Assert.Contains(f.Changes, c => c.SN == MqttFixture.SN && c.type == DevType.DCON && c.Status);
+            // A second broker cannot take the port, and says so.
+            Assert.False(await new MQTTServerHelper().Start());
 
             await device.StopAsync();
             await MqttFixture.WaitFor(() => f.Changes.Any(c => c.SN == MqttFixture.SN && !c.Status));
@@ -132,14 +134,37 @@ namespace LORNEREX.Tests
             Assert.True(inverter.Stop());
             await MqttFixture.WaitFor(() => f.States.LastOrDefault() == false);
             Assert.False(await inverter.CheckState());
-            Assert.True(inverter.Start());
+            // The new session subscribes the current controller's up topic again.
+            await f.Rejoin(async () => Assert.True(inverter.Start()));
             await MqttFixture.WaitFor(() => f.States.LastOrDefault());
             Assert.True(await inverter.CheckState());
-            // A new session has no subscriptions: the host hands the controller's status in again.
-            await f.Rejoin(async () => inverter.DevStatusChange(this, new DevStatus { SN = MqttFixture.SN, type = DevType.DCON, Status = true }));
             Assert.True((await Send(InverterCMD.DC_ReadSN)).IsSuccess);
             Assert.Contains(f.Reacts, r => r.StartsWith("发送: {\"type\":\"1011\""));
             Assert.Contains(f.Reacts, r => r.StartsWith("收到: {\"type\":\"1011\""));
+
+            // A controller of the other kind takes the place of this one, whose up topic goes.
+            int unsubscribed = f.Logs.Count(l => l == $"退订主题DCON/{MqttFixture.SN}/up");
+            inverter.DevStatusChange(this, new DevStatus { SN = "S000000001", type = DevType.SCON, Status = true });
+            await MqttFixture.WaitFor(() => f.Logs.Contains("订阅主题SCON/S000000001/up"));
+            Assert.Equal(unsubscribed + 1, f.Logs.Count(l => l == $"退订主题DCON/{MqttFixture.SN}/up"));
+            await f.Rejoin(async () => inverter.DevStatusChange(this, new DevStatus { SN = MqttFixture.SN, type = DevType.DCON, Status = true }));
+
+            // While the broker is away the client retries once a second, and a request queued
+            // behind the one in flight goes out once it is back.
+            await device.StopAsync();
+            var first = Task.Run(() => Send(InverterCMD.DC_ReadMeter, Meter(1)));
+            await MqttFixture.WaitFor(() => inverter.RequestList().Count == 1);
+            var second = Task.Run(() => Send(InverterCMD.DC_ReadMeterInstance, Meter(2)));
+            await MqttFixture.WaitFor(() => inverter.RequestList().Count == 2);
+            int drops = f.States.Count(s => !s);
+            Assert.True(await f.Server.Stop());
+            Assert.False((await first).IsSuccess);
+            await Task.Delay(1500);
+            Assert.InRange(f.States.Count(s => !s) - drops, 1, 5);
+            Assert.True(await f.Server.Start());
+            await f.Rejoin(() => device.StartAsync());
+            Assert.Same(second, await Task.WhenAny(second, Task.Delay(10000)));
+            Assert.True((await second).IsSuccess);
         }
 
         [Fact]
@@ -208,6 +233,8 @@ namespace LORNEREX.Tests
             read = ((List<MCRunningParameterEntity>)(await Send(InverterCMD.MC_ReadRunningParameter, forRead)).result)[0];
             Assert.Equal(9, read.AlarmScanInterval);
             Assert.Equal(100, read.MAXMPPTInputV);
+            // MAXInputC goes out as parameter 18, which the read gives back as oscillatingV.
+            Assert.Equal(special.MAXInputC, read.oscillatingV);
         }
 
         [Fact]

@@ -189,11 +189,10 @@ namespace LORNEREX.MQTTSever
                 // current device.
                 if (e.Status)
                 {
-                    // Uses the new device's type to build the old topic, so the old topic is only
-                    // matched when both share a type.
+                    // The old topic is built with the old device's type, before it is replaced.
                     if (!string.IsNullOrEmpty(Client.CurrentSN))
                     {
-                        await Client.UnSubscribeTopics($"{e.type}/{Client.CurrentSN}/up");
+                        await Client.UnSubscribeTopics($"{Client.type}/{Client.CurrentSN}/up");
                     }
 
                     // Set before subscribing, so a reply on the new topic finds CurrentSN and type

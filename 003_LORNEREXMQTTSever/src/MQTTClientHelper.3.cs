@@ -431,8 +431,9 @@ namespace LORNEREX.MQTTSever
             {
                 // One request is in flight at a time: a head request already marked busy means its
                 // send/wait cycle is still running, so this tick does nothing and the timer
-                // re-arms in the finally block.
-                if (!RequestQueue.IsEmpty && !RequestQueue.ToList()[0].IsBusy)
+                // re-arms in the finally block. While disconnected the head is left unmarked and
+                // is sent once the connection is back.
+                if (!RequestQueue.IsEmpty && !RequestQueue.ToList()[0].IsBusy && IsConencted)
                 {
                     RequestQueue.ToList()[0].IsBusy = true;
                     RequestEntity requestEntity = RequestQueue.ToList()[0];
@@ -470,8 +471,8 @@ namespace LORNEREX.MQTTSever
 
                             // A request is re-queued at the tail only while RetryTime is above 1,
                             // so RetryTime 3 gives up to three sends in all; RetryTime 0 or 1
-                            // means a single attempt. A request whose reply never came has no
-                            // operatorResult here.
+                            // means a single attempt. A request whose reply never came keeps the
+                            // failed operatorResult it was created with.
                             if (requestEntity2.RetryTime > 1 && !requestEntity2.operatorResult.IsSuccess)
                             {
                                 requestEntity2.IsBusy = false;
@@ -484,7 +485,7 @@ namespace LORNEREX.MQTTSever
                                 // from the reply handler's result, which stays on
                                 // requestEntity2.operatorResult for the waiting caller.
                                 requestEntity2.Reason = operatorResult.Reason;
-                                FinishQueue.Enqueue(requestEntity2);
+                                FinishQueue[requestEntity2.CMD] = requestEntity2;
                                 // Wakes the caller blocked in WaitForResult for this command; it
                                 // then takes the request from FinishQueue.
                                 WaitReqMreEvent[(int)requestEntity.CMD].Set();//进入完成队列 进入等待主窗体结果响应队列
@@ -527,9 +528,9 @@ namespace LORNEREX.MQTTSever
             WaitReqMreEvent[(int)CMD].Reset();
             if (WaitReqMreEvent[(int)CMD].WaitOne())
             {
-                // FinishQueue is shared by all commands, so this takes whichever finished request
-                // is first, not necessarily the one for CMD.
-                FinishQueue.TryDequeue(out RequestEntity? requestEntity);
+                // FinishQueue holds the finished requests by command, so this takes the one for
+                // CMD even while another command's caller has not taken its own yet.
+                FinishQueue.TryRemove(CMD, out RequestEntity? requestEntity);
                 if (requestEntity != null)
                 {
                     return requestEntity.operatorResult;

@@ -528,13 +528,21 @@ namespace LORNEREX.MQTTSever
 
             ReactLog($"与服务器断开连接");
             // re is cleared while StopAsync disconnects, so a deliberate stop does not start an
-            // automatic reconnect; any other drop reconnects at once with the same options.
+            // automatic reconnect; any other drop reconnects after a second with the same options.
             if (re)
             {
 
-                // A failed reconnect throws out of this handler and no further attempt is made
-                // from here.
-                await _client.ConnectAsync(mqttClientOptions, CancellationToken.None);
+                // A failed reconnect raises this handler again, so the client keeps trying once a
+                // second until the broker answers.
+                await Task.Delay(1000);
+                try
+                {
+                    await _client.ConnectAsync(mqttClientOptions, CancellationToken.None);
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.RecordError(ex);
+                }
             }
         }
 
@@ -544,6 +552,12 @@ namespace LORNEREX.MQTTSever
             IsConencted = true;
             _State.Invoke(this, true);
             ReactLog($"连接服务器成功");
+            // A new session has no subscriptions, so the current device's up topic is subscribed
+            // again, also for a device that came online while the client was away.
+            if (!string.IsNullOrEmpty(CurrentSN))
+            {
+                await SubscribeTopics($"{type}/{CurrentSN}/up");
+            }
         }
 
         private void infoLog(string content)
@@ -574,7 +588,8 @@ namespace LORNEREX.MQTTSever
         public async Task SubscribeTopics(string topic)
         {
 
-            if (_client != null)
+            // Subscribing is skipped while offline; the topic is subscribed on connecting.
+            if (_client != null && _client.IsConnected)
             {
                 MqttTopicFilter mq = new MqttTopicFilter();
                 mq.Topic = topic;

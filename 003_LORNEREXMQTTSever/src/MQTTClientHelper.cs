@@ -102,7 +102,7 @@ namespace LORNEREX.MQTTSever
         /// <summary>
         /// Holds requests that have been completed.
         /// </summary>
-        private ConcurrentQueue<RequestEntity> FinishQueue = new ConcurrentQueue<RequestEntity>();
+        private ConcurrentDictionary<InverterCMD, RequestEntity> FinishQueue = new ConcurrentDictionary<InverterCMD, RequestEntity>();
         //日志对象
         private LogWriter ErrorLog = new LogWriter("MQTTClient_Error");
         private LogWriter InfoLog = new LogWriter("MQTTClient_Info");
@@ -146,7 +146,7 @@ namespace LORNEREX.MQTTSever
         }
         /// <summary>
         /// Same setup as the default constructor, but for the given broker address and port with
-        /// fixed credentials.
+        /// the MQTT account of Global.config.
         /// </summary>
         public MQTTClientHelper(string ip, int port)
         {
@@ -154,7 +154,7 @@ namespace LORNEREX.MQTTSever
             this._client = mqttFactory.CreateMqttClient();
             mqttClientOptions = new MqttClientOptionsBuilder()
                 .WithTcpServer(ip, port)
-                .WithCredentials("admin","admin")
+                .WithCredentials(Global.config.InverterMQTTUserName, Global.config.InverterMQTTPassWord)
                 .Build();
 
             TimeOut = new TimeOutConfig();
@@ -240,11 +240,11 @@ namespace LORNEREX.MQTTSever
                     {
                         if (!RequestQueue.IsEmpty)
                         {
-                            // A reply is processed only when the oldest queued request wants a
-                            // reply and has the same command; otherwise it is dequeued and
-                            // dropped, so a late or unsolicited reply cannot complete a different
-                            // request.
-                            if (RequestQueue.ToList()[0].CareRecive)
+                            // A reply is processed only when the oldest queued request has been
+                            // sent, wants a reply and has the same command; otherwise it is
+                            // dequeued and dropped, so a late or unsolicited reply cannot complete
+                            // a different request.
+                            if (RequestQueue.ToList()[0].CareRecive && RequestQueue.ToList()[0].IsBusy)
                             {
                                 if (RequestQueue.ToList()[0].CMD.Equals(reciveEntity.CMD))
                                 {

@@ -76,9 +76,9 @@ namespace LORNEREX.MQTTSever
         {
             try
             {
-                // Not awaited, so a failure while starting is not caught here and the method
-                // returns true at once.
-                Server.StartAsync();
+                // Awaited, so a failure while starting, such as a port already taken, is caught
+                // here and gives false.
+                await Server.StartAsync();
                 return true;
             }
             catch (Exception ex)
@@ -104,28 +104,26 @@ namespace LORNEREX.MQTTSever
 
         private async Task Server_StoppedAsync(EventArgs arg)
         {
-            // Throws if no Info handler is attached; subscribe to Info before starting or
-            // stopping.
-            _Info.Invoke(this, $"MQTT Server停止");
+            _Info?.Invoke(this, $"MQTT Server停止");
         }
 
         private async Task Server_StartedAsync(EventArgs arg)
         {
-            _Info.Invoke(this, $"MQTT Server启动");
+            _Info?.Invoke(this, $"MQTT Server启动");
         }
 
         private async Task Server_ClientUnsubscribedTopicAsync(ClientUnsubscribedTopicEventArgs arg)
         {
-            _Info.Invoke(this, $"CLient ID: {arg.ClientId} 退订主题 {arg.TopicFilter}");
+            _Info?.Invoke(this, $"CLient ID: {arg.ClientId} 退订主题 {arg.TopicFilter}");
         }
 
         private async Task Server_ClientSubscribedTopicAsync(ClientSubscribedTopicEventArgs arg)
         {
             try
             {
-                _Info.Invoke(this, $"CLient ID: {arg.ClientId} 订阅主题 {arg.TopicFilter}");
+                _Info?.Invoke(this, $"CLient ID: {arg.ClientId} 订阅主题 {arg.TopicFilter}");
                 // Only topics containing "down" mark a device join; the form is expected as
-                // kind/SN/..., and a topic without a second segment throws and is swallowed below.
+                // kind/SN/..., and a topic without a second segment throws and is logged below.
                 if (arg.TopicFilter.Topic.Contains("down"))
                 {
                     var sn = arg.TopicFilter.Topic.Split('/')[1];
@@ -139,20 +137,21 @@ namespace LORNEREX.MQTTSever
             }
             catch (Exception ex)
             {
+                ErrorLog.RecordError(ex);
             }
         }
 
         private async Task Server_ClientDisconnectedAsync(ClientDisconnectedEventArgs arg)
         {
-            _Info.Invoke(this, $"CLient ID: {arg.ClientId} 断开");
+            _Info?.Invoke(this, $"CLient ID: {arg.ClientId} 断开");
             // Offline is reported only when the client ID equals the last joined SN, so devices
-            // must connect with their SN as client ID. Throws if DevChange has no handler.
-            if (arg.ClientId.Equals(currentSN)) _DevChange.Invoke(this, new DevStatus { SN = currentSN, Status = false });
+            // must connect with their SN as client ID.
+            if (arg.ClientId.Equals(currentSN)) _DevChange?.Invoke(this, new DevStatus { SN = currentSN, Status = false });
         }
 
         private async Task Server_ClientConnectedAsync(ClientConnectedEventArgs arg)
         {
-            _Info.Invoke(this, $"CLient ID: {arg.ClientId} 连接");
+            _Info?.Invoke(this, $"CLient ID: {arg.ClientId} 连接");
         }
 
         private async Task Server_ApplicationMessageNotConsumedAsync(ApplicationMessageNotConsumedEventArgs arg)
@@ -170,8 +169,7 @@ namespace LORNEREX.MQTTSever
 
         public bool CheckServerState()
         {
-            // Reflects the broker's own state, which stays accurate even though Start does not
-            // wait.
+            // Reflects the broker's own state.
             return Server.IsStarted;
         }
     }

@@ -28,10 +28,10 @@ namespace LORNEREX.MQTTSever.Config
         public string InverterMQTTWIFIPsw { set; get; }
         [DisplayName("逆变器 MQTT用户名")]
         [Category("逆变器MQTT配置")]
-        public string InverterMQTTUserName { set; get; }
+        public string InverterMQTTUserName { set; get; } = "admin";
         [DisplayName("逆变器 MQTT密码")]
         [Category("逆变器MQTT配置")]
-        public string InverterMQTTPassWord { set; get; }
+        public string InverterMQTTPassWord { set; get; } = "admin";
 
         public MQTTConfig()
         {
